@@ -1346,6 +1346,8 @@ namespace DorbeRel
             System.IO.Directory.CreateDirectory(logpath);
 
             log4net.GlobalContext.Properties["LogPath"] = logpath;
+            fnormal = new FileInfo(System.IO.Path.Combine(System.IO.Path.GetDirectoryName(GetType().Assembly.Location), "log4net.config"));
+            XmlConfigurator.Configure(fnormal);
             log = LogManager.GetLogger("AddinModule");
             log.Info("Office addin start:" + AAA.apiInfo.versionString);
             adxRibbonButton1.Caption = DorbeRel.Strings.Strings.office_addin_open_file;
