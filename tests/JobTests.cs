@@ -37,6 +37,7 @@ namespace DorbeRel.Tests
             Assert.Equal("Login", Item(host.Ribbon, "Login").Text);
             Assert.Equal(new[] { "Cloud Connect", "Open", "Share", "Preference", "Login" }, host.CommandBar.Items.Cast<ToolStripItem>().Skip(1).Select(i => i.Text));
             Assert.Contains(Application.OpenForms.Cast<Form>(), f => f is welcomeForm);
+            Assert.Equal("2013", Module(host).GetOfficeVersion());
             string log = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData), "BRIVERIACloud", "OfficeAddin", "Logs", "addin.log");
             using (StreamReader reader = new StreamReader(new FileStream(log, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
                 Assert.Contains("Office addin start:", reader.ReadToEnd());
