@@ -5,7 +5,8 @@ namespace DorbeRel
 {
     public class DialogForm : Form
     {
-        protected TableLayoutPanel table = new TableLayoutPanel { ColumnCount = 2, AutoSize = true, Padding = new Padding(8) };
+        protected FlowLayoutPanel panel = new FlowLayoutPanel { FlowDirection = FlowDirection.TopDown, WrapContents = false, AutoSize = true, Padding = new Padding(8) };
+        protected TableLayoutPanel table = new TableLayoutPanel { ColumnCount = 2, AutoSize = true };
         public Label lbMessage = new Label { AutoSize = true, ForeColor = Color.Red, MaximumSize = new Size(420, 0) };
         public Button OK = new Button { Text = DorbeRel.Strings.Strings.Btn_OK };
         public Button Cancel = new Button { Text = DorbeRel.Strings.Strings.Btn_Cancel, DialogResult = DialogResult.Cancel };
@@ -18,7 +19,8 @@ namespace DorbeRel
             MaximizeBox = MinimizeBox = false;
             AutoSize = true;
             AutoSizeMode = AutoSizeMode.GrowAndShrink;
-            Controls.Add(table);
+            panel.Controls.Add(table);
+            Controls.Add(panel);
             OK.Click += (s, e) => OnOK();
             AcceptButton = OK;
             CancelButton = Cancel;
@@ -27,9 +29,8 @@ namespace DorbeRel
         protected T AddRow<T>(string caption, T control) where T : Control
         {
             control.Tag = caption;
-            if (caption != null) table.Controls.Add(new Label { Text = caption, AutoSize = true, Anchor = AnchorStyles.Left });
-            table.Controls.Add(control);
-            if (caption == null) table.SetColumnSpan(control, 2);
+            if (caption == null) panel.Controls.Add(control);
+            else table.Controls.AddRange(new Control[] { new Label { Text = caption, AutoSize = true, Anchor = AnchorStyles.Left }, control });
             return control;
         }
 

@@ -130,7 +130,7 @@ namespace DorbeRel.Tests
             HostForm host = Start("powerpoint");
             Answer(Item(host.Ribbon, "Cloud Connect"), On<SaveAsForm>(form =>
             {
-                Assert.Equal("Presentation1.pptx", form.Controls[0].Controls.OfType<TextBox>().Single().Text);
+                Assert.Equal("Presentation1.pptx", form.Controls[0].Controls[0].Controls.OfType<TextBox>().Single().Text);
                 form.OK.PerformClick();
             }), Folder("/"));
             host.Editor.Text = "second draft";

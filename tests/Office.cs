@@ -80,7 +80,7 @@ namespace DorbeRel.Tests
         {
             return On<CloudConnect.Common.loginForm>(form =>
             {
-                TextBox[] boxes = form.Controls[0].Controls.OfType<TextBox>().ToArray();
+                TextBox[] boxes = form.Controls[0].Controls[0].Controls.OfType<TextBox>().ToArray();
                 boxes[0].Text = user;
                 boxes[1].Text = password;
                 boxes[2].Text = server;
