@@ -53,7 +53,6 @@ namespace OfficeHost
         public static HostForm Start(string kind, string file)
         {
             HostApp app = kind == "excel" ? new ExcelApp() : kind == "word" ? new WordApp() : (HostApp)new PowerPointApp();
-            if (file != null) app.OpenDoc(file);
             List<ADXAddinModule> addins = new List<ADXAddinModule>();
             using (RegistryKey key = Registry.CurrentUser.OpenSubKey(ADXAddinModule.AddinsKey(app.Kind)))
                 foreach (string progId in key?.GetSubKeyNames() ?? new string[0])
@@ -67,6 +66,7 @@ namespace OfficeHost
                     }
             HostForm form = new HostForm(app, addins);
             foreach (ADXAddinModule addin in addins) addin.Connect(app);
+            if (file != null) app.OpenDoc(file);
             form.Sync();
             return form;
         }
