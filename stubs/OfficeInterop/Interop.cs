@@ -8,9 +8,9 @@ namespace Microsoft.Office.Core
 
 namespace Microsoft.Office.Interop.Excel
 {
-    public enum XlPlatform { xlMacintosh = 1, xlWindows = 2, xlMSDOS = 3 }
+    public enum XlPlatform { xlWindows = 2 }
     public enum XlFileFormat { xlWorkbookNormal = -4143 }
-    public enum XlSaveAsAccessMode { xlNoChange = 1, xlShared = 2, xlExclusive = 3 }
+    public enum XlSaveAsAccessMode { xlNoChange = 1 }
 
     public interface _Application
     {
