@@ -69,6 +69,7 @@ namespace DorbeRel
         string selectedFileID = "";
         string savedFileID = "";
         string selectedFolderPath = "";
+        bool wordSaving = false;
         ApiInfo apiInfo = null;
         private string autoDomain = "";
 
@@ -461,7 +462,7 @@ namespace DorbeRel
                 f.BringToFront();
                 f.ShowDialog();
             }
-            catch (Exception ex) { }
+            catch (Exception ex) { log.Error("Preference_Click error: " + ex.Message); }
         }
 
         private bool loginCheck()
@@ -684,6 +685,7 @@ namespace DorbeRel
                         proxyEnable = 0;
                         proxyServer = "";
                     }
+                    rk.Close();
                     if (proxyEnable == 1)
                     {
                         System.Net.ServicePointManager.Expect100Continue = false;
@@ -1020,6 +1022,7 @@ namespace DorbeRel
                         object encoding = MsoEncoding.msoEncodingUTF8;
                         object endingType = Microsoft.Office.Interop.Word.WdLineEndingType.wdCRLF;
                         object unused = System.Reflection.Missing.Value;
+                        wordSaving = true;
                         WordApp.ActiveDocument.SaveAs(ref fn, ref FileType1, ref unused, ref unused, ref unused, ref unused,
                           ref unused, ref unused, ref unused, ref unused, ref unused, ref encoding,
                           ref unused, ref unused, ref endingType, ref unused);
@@ -1027,8 +1030,15 @@ namespace DorbeRel
                     catch {
                         return;
                     }
+                    finally {
+                        wordSaving = false;
+                    }
                 }
-                else if (!WordApp.ActiveDocument.Saved) WordApp.ActiveDocument.Save();
+                else if (!WordApp.ActiveDocument.Saved) {
+                    wordSaving = true;
+                    try { WordApp.ActiveDocument.Save(); }
+                    finally { wordSaving = false; }
+                }
 
                 if (selectedFolderPath != "")
                 {
@@ -1313,7 +1323,7 @@ namespace DorbeRel
 
         private void adxWordEvents_DocumentBeforeSave(object sender, ADXHostBeforeSaveEventArgs e) {
             try {
-                if (selectedFolderID != "") {
+                if (selectedFolderID != "" && !wordSaving) {
                     save(true);
                 }
             }
@@ -1338,7 +1348,7 @@ namespace DorbeRel
             try
             {
                 System.IO.Directory.Delete(dataPathOpen, true);
-                System.IO.Directory.Delete(dataPath, true);
+                System.IO.Directory.Delete(dataPath, false);
             }
             catch { }
             System.IO.Directory.CreateDirectory(dataPath);

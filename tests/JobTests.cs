@@ -31,14 +31,18 @@ namespace DorbeRel.Tests
         public void J1_StartBuildsTheRibbonLogsAndShowsTheWelcomeForm()
         {
             RegistryHandler.setShowWelcomePage("0");
+            string data = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData), "BRIVERIACloud", "OfficeAddin");
+            Directory.CreateDirectory(Path.Combine(data, "OpenTemp"));
+            File.WriteAllText(Path.Combine(data, "NotUploaded.doc"), "kept");
             HostForm host = Start("excel");
+            Assert.Equal("kept", File.ReadAllText(Path.Combine(data, "NotUploaded.doc")));
             string[] ribbon = host.Ribbon.Items.Cast<ToolStripItem>().Where(i => i.Available).Skip(1).Select(i => i.Text).ToArray();
             Assert.Equal(new[] { "Cloud Connect", "Open", "Share", "Preference" }, ribbon);
             Assert.Equal("Login", Item(host.Ribbon, "Login").Text);
             Assert.Equal(new[] { "Cloud Connect", "Open", "Share", "Preference", "Login" }, host.CommandBar.Items.Cast<ToolStripItem>().Skip(1).Select(i => i.Text));
             Assert.Contains(Application.OpenForms.Cast<Form>(), f => f is welcomeForm);
             Assert.Equal("2013", Module(host).GetOfficeVersion());
-            string log = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData), "BRIVERIACloud", "OfficeAddin", "Logs", "addin.log");
+            string log = Path.Combine(data, "Logs", "addin.log");
             using (StreamReader reader = new StreamReader(new FileStream(log, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
                 Assert.Contains("Office addin start:", reader.ReadToEnd());
         }
@@ -136,6 +140,11 @@ namespace DorbeRel.Tests
             host.Editor.Text = "second draft";
             host.SaveDocument();
             Assert.Equal("second draft", File.ReadAllText(CloudFile("bob", "Presentation1.pptx")));
+            host = Start("word");
+            Answer(Item(host.Ribbon, "Cloud Connect"), Ok<SaveAsForm>(), Folder("/"));
+            host.Editor.Text = "final draft";
+            Answer(Item(host.QuickAccess, "Save"));
+            Assert.Equal("final draft", File.ReadAllText(CloudFile("bob", "Document1.doc")));
         }
     }
 }

@@ -14,6 +14,7 @@ namespace OfficeHost
     {
         public string Path, Name, Text;
         public bool IsSaved = true;
+        public HostApp App;
 
         public Doc(string path, string name, string text)
         {
@@ -30,8 +31,10 @@ namespace OfficeHost
             set => IsSaved = value == MsoTriState.msoTrue;
         }
 
+        // As in the hosts, every save (the add-in's too) raises the before-save events first.
         public void Save()
         {
+            App?.BeforeSave?.Invoke();
             File.WriteAllText(Path, Text);
             IsSaved = true;
         }
@@ -60,18 +63,19 @@ namespace OfficeHost
         public readonly string Kind;
         public Doc Active;
         public event Action<Doc> Opened;
+        public Action BeforeSave;
 
         public HostApp(string kind, string newName)
         {
             Kind = kind;
-            Active = new Doc(null, newName, "");
+            Active = new Doc(null, newName, "") { App = this };
         }
 
         public string Version => "15.0";
 
         public Doc OpenDoc(string path)
         {
-            Active = new Doc(path, System.IO.Path.GetFileName(path), File.ReadAllText(path));
+            Active = new Doc(path, System.IO.Path.GetFileName(path), File.ReadAllText(path)) { App = this };
             Opened?.Invoke(Active);
             return Active;
         }

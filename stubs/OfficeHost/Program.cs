@@ -110,6 +110,11 @@ namespace OfficeHost
                 App.Active.Text = Editor.Text;
                 App.Active.IsSaved = false;
             };
+            App.BeforeSave = () =>
+            {
+                Raise(c => (c as ADXWordAppEvents)?.RaiseDocumentBeforeSave(), "Word");
+                Raise(c => (c as ADXPowerPointAppEvents)?.RaisePresentationBeforeSave(), "PowerPoint");
+            };
             App.Opened += doc =>
             {
                 Raise(c => (c as ADXWordAppEvents)?.RaiseDocumentOpen(doc), "Word");
@@ -180,8 +185,6 @@ namespace OfficeHost
                     if (dialog.ShowDialog(this) != DialogResult.OK) return;
                     path = dialog.FileName;
                 }
-            Raise(c => (c as ADXWordAppEvents)?.RaiseDocumentBeforeSave(), "Word");
-            Raise(c => (c as ADXPowerPointAppEvents)?.RaisePresentationBeforeSave(), "PowerPoint");
             doc.SaveAs(path);
             Raise(c => (c as ADXExcelAppEvents)?.RaiseWorkbookAfterSave(doc), "Excel");
             Raise(c => (c as ADXPowerPointAppEvents)?.RaisePresentationSave(doc), "PowerPoint");
