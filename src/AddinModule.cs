@@ -870,18 +870,18 @@ namespace DorbeRel
         private void open()
         {
             if (!loginCheck()) return;
-            openForm FRAS02 = new openForm();
-            if (ExcelApp != null) FRAS02.isExcelApp = true;
-            if (WordApp != null) FRAS02.isWordApp = true;
-            if (PowerPointApp != null) FRAS02.isPowerPointApp = true;
-            FRAS02.ShowDialog();
-            if (FRAS02.selectedFileID == "") return;
+            openForm openForm = new openForm();
+            if (ExcelApp != null) openForm.isExcelApp = true;
+            if (WordApp != null) openForm.isWordApp = true;
+            if (PowerPointApp != null) openForm.isPowerPointApp = true;
+            openForm.ShowDialog();
+            if (openForm.selectedFileID == "") return;
 
             webUpload webUpload = new webUpload();
             webUpload.userID = userID;
             webUpload.progressValue = 0;
-            webUpload.downloadPath = dataPathOpen + "\\" + FRAS02.selectedFileName;
-            webUpload.downloadFileID = FRAS02.selectedFileID;
+            webUpload.downloadPath = dataPathOpen + "\\" + openForm.selectedFileName;
+            webUpload.downloadFileID = openForm.selectedFileID;
             System.Threading.Thread thread = new System.Threading.Thread(new System.Threading.ThreadStart(webUpload.downloadFile));
 
             thread.Start();
@@ -893,7 +893,7 @@ namespace DorbeRel
             CloudConnect.Win32.RegistryHandler.setPercentage("1");
 
             progressForm progressForm = new progressForm();
-            progressForm.showString = DorbeRel.Strings.Strings.office_addin_open_download.Replace("%value%", " " + FRAS02.selectedFileName + " ");
+            progressForm.showString = DorbeRel.Strings.Strings.office_addin_open_download.Replace("%value%", " " + openForm.selectedFileName + " ");
             progressForm.ShowDialog();
             if (progressForm.cancelBool) return;
             progressForm = null;
@@ -903,17 +903,17 @@ namespace DorbeRel
             }
 
             webUpload = null;
-            selectedFolderID = FRAS02.selectedParentID;
-            selectedFolderPath = dataPathOpen + FRAS02.selectedFileName;
-            selectedFileID = FRAS02.selectedFileID;
+            selectedFolderID = openForm.selectedParentID;
+            selectedFolderPath = dataPathOpen + openForm.selectedFileName;
+            selectedFileID = openForm.selectedFileID;
             if (ExcelApp != null)
             {
-                ExcelApp.Workbooks.Open(dataPathOpen + "\\" + FRAS02.selectedFileName, 0, false, 5, "", "", true, XlPlatform.xlWindows, "\t", false, false, 0, true, 1, 0);
+                ExcelApp.Workbooks.Open(dataPathOpen + "\\" + openForm.selectedFileName, 0, false, 5, "", "", true, XlPlatform.xlWindows, "\t", false, false, 0, true, 1, 0);
                 ExcelApp.ActiveWorkbook.Saved = true;
             }
             else if (WordApp != null)
             {
-                object objFileName = dataPathOpen + "\\" + FRAS02.selectedFileName;
+                object objFileName = dataPathOpen + "\\" + openForm.selectedFileName;
                 object ReadOnly = System.Reflection.Missing.Value;
                 Object confirmConversions = System.Reflection.Missing.Value;
                 object LinkToFile = System.Reflection.Missing.Value;
@@ -940,7 +940,7 @@ namespace DorbeRel
                 WordApp.ActiveDocument.Saved = true;
             }
             else if (PowerPointApp != null) {
-                PowerPointApp.Presentations.Open(dataPathOpen + "\\" + FRAS02.selectedFileName, MsoTriState.msoFalse, MsoTriState.msoFalse, MsoTriState.msoTrue);
+                PowerPointApp.Presentations.Open(dataPathOpen + "\\" + openForm.selectedFileName, MsoTriState.msoFalse, MsoTriState.msoFalse, MsoTriState.msoTrue);
                 PowerPointApp.ActivePresentation.Saved = MsoTriState.msoTrue;
             }
         }        
