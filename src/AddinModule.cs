@@ -624,8 +624,6 @@ namespace DorbeRel
 
         public string postData(string rUrl, string dataStr)
         {
-            string postString = dataStr;
-
             int         uploadSpeedKbps     = 0;
             String      returnString        = "";
 
@@ -709,7 +707,6 @@ namespace DorbeRel
 
                 if (uploadSpeedKbps > 0)
                 {
-                    int perSecondBytes = uploadSpeedKbps;
                     for (int j = 0; j < data.Length; j += 1024)
                     {
                         if ((data.Length - j) < 1024)
@@ -717,7 +714,7 @@ namespace DorbeRel
                         else
                             requestStream.Write(data, j, 1024);
 
-                        System.Threading.Thread.Sleep((int)(1000 / perSecondBytes));
+                        System.Threading.Thread.Sleep(1000 / uploadSpeedKbps);
                     }
                 }
                 else
@@ -922,7 +919,7 @@ namespace DorbeRel
                 object PasswordTemplate = System.Reflection.Missing.Value;
                 object Format = System.Reflection.Missing.Value;
                 object Revert = System.Reflection.Missing.Value;
-                object WritePasswordDocument = System.Reflection.Missing.Value; ;
+                object WritePasswordDocument = System.Reflection.Missing.Value;
                 object WritePasswordTemplate = System.Reflection.Missing.Value;
                 object Encoding = System.Reflection.Missing.Value;
                 object Visible = System.Reflection.Missing.Value;
@@ -1018,12 +1015,12 @@ namespace DorbeRel
                     if (sa.cancelBool) return;
                     try {
                         object fn = dataPath + sa.fileName;
-                        object FileType1 = Microsoft.Office.Interop.Word.WdSaveFormat.wdFormatDocument;
+                        object fileType = Microsoft.Office.Interop.Word.WdSaveFormat.wdFormatDocument;
                         object encoding = MsoEncoding.msoEncodingUTF8;
                         object endingType = Microsoft.Office.Interop.Word.WdLineEndingType.wdCRLF;
                         object unused = System.Reflection.Missing.Value;
                         wordSaving = true;
-                        WordApp.ActiveDocument.SaveAs(ref fn, ref FileType1, ref unused, ref unused, ref unused, ref unused,
+                        WordApp.ActiveDocument.SaveAs(ref fn, ref fileType, ref unused, ref unused, ref unused, ref unused,
                           ref unused, ref unused, ref unused, ref unused, ref unused, ref encoding,
                           ref unused, ref unused, ref endingType, ref unused);
                     }
@@ -1138,8 +1135,6 @@ namespace DorbeRel
             }
             string returnXML = "";
             string fileName;
-            int fileLength;
-            String fileID = "";
 
             if (!System.IO.File.Exists(fileFullPath))
             {
@@ -1147,26 +1142,18 @@ namespace DorbeRel
                 return false;
             }
 
-            string localBuffer;
-
             System.IO.FileInfo fi = new System.IO.FileInfo(fileFullPath);
-            fileLength = (int)fi.Length;
-
-            localBuffer = uploadTempPath + "\\" + System.Guid.NewGuid().ToString() + ".buffer";
 
             fileName = System.IO.Path.GetFileName(fileFullPath);
             if (AAA.apiInfo.etagString == "") AAA.apiInfo.etagString = "system.new";
-            string base64FileName = fileName;
             string epochCreationTime = Convert.ToString(Convert.ToUInt64((fi.LastWriteTimeUtc - unix_start_time).TotalSeconds));
             fi = null;
-            string fileID1 = "system.new";
+            string fileID = "system.new";
             try
             {
                 System.Xml.XmlDocument outputDoc = new System.Xml.XmlDocument();
                 outputDoc.XmlResolver = null;
                 log.Info("prepare to upload a file :" + fileFullPath);
-
-                System.Xml.XmlNodeList TempListNode;
 
                 string str = "";
                 System.IO.FileInfo fi1 = new System.IO.FileInfo(fileFullPath);
@@ -1184,7 +1171,7 @@ namespace DorbeRel
                 webUpload.base64FileName = SimpleBase64.Encode(fileName);
                 webUpload.parentFolderID = parentFolderID;
                 webUpload.progressValue = 0;
-                webUpload.fileID = fileID1;
+                webUpload.fileID = fileID;
                 webUpload.isBackup = false;
                 System.Threading.Thread thread = new System.Threading.Thread(new System.Threading.ThreadStart(webUpload.uploadAFile));
 
@@ -1278,8 +1265,6 @@ namespace DorbeRel
                     
                     return false;
                 }
-                TempListNode = outputDoc.SelectNodes("finishbinaryupload");
-                fileID = TempListNode.Item(0).SelectNodes("fileid").Item(0).InnerText;
                 log.Info("upload file ok!:" + fileFullPath);
                 outputDoc = null;
 
