@@ -13,7 +13,7 @@ namespace DorbeRel.Tests
     public class JobTests : Office
     {
         [Fact]
-        public void J0_RegisterEntersTheAddinForEachHostAndUnregisterRemovesIt()
+        public void RegisterEntersTheAddinForEachHostAndUnregisterRemovesIt()
         {
             foreach (string host in new[] { "Excel", "Word", "PowerPoint", "MS Project", "Visio" })
                 using (RegistryKey key = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Office\" + host + @"\Addins\DorbeRel.AddinModule"))
@@ -28,7 +28,7 @@ namespace DorbeRel.Tests
         }
 
         [Fact]
-        public void J1_StartBuildsTheRibbonLogsAndShowsTheWelcomeForm()
+        public void StartBuildsTheRibbonLogsAndShowsTheWelcomeForm()
         {
             RegistryHandler.setShowWelcomePage("0");
             string data = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData), "BRIVERIACloud", "OfficeAddin");
@@ -48,7 +48,7 @@ namespace DorbeRel.Tests
         }
 
         [Fact]
-        public void J2_LoginStoresTheCredentialsAndLogoutClearsThem()
+        public void LoginStoresTheCredentialsAndLogoutClearsThem()
         {
             HostForm host = Start("word");
             Answer(Item(host.Ribbon, "Login"), Login("alice", "alice123", Cloud.Url));
@@ -60,7 +60,7 @@ namespace DorbeRel.Tests
         }
 
         [Fact]
-        public void J3_CloudConnectSavesANewDocumentIntoTheChosenFolder()
+        public void CloudConnectSavesANewDocumentIntoTheChosenFolder()
         {
             Directory.CreateDirectory(CloudFile("alice", "Reports"));
             HostForm host = Start("word");
@@ -70,7 +70,7 @@ namespace DorbeRel.Tests
         }
 
         [Fact]
-        public void J4_OpenListsTheHostsFilesAndOpensTheDownload()
+        public void OpenListsTheHostsFilesAndOpensTheDownload()
         {
             Directory.CreateDirectory(CloudFile("alice", "Sheets"));
             File.WriteAllText(CloudFile("alice", "Sheets/budget.xls"), "budget 2027");
@@ -89,7 +89,7 @@ namespace DorbeRel.Tests
         }
 
         [Fact]
-        public void J5_ShareUploadsFirstAndTheSharePageNamesTheFile()
+        public void ShareUploadsFirstAndTheSharePageNamesTheFile()
         {
             StoreAccount("bob", "bob123");
             HostForm host = Start("word");
@@ -106,7 +106,7 @@ namespace DorbeRel.Tests
         }
 
         [Fact]
-        public void J6_PreferenceShowsTheAccountAndKeepsTheProxySettings()
+        public void PreferenceShowsTheAccountAndKeepsTheProxySettings()
         {
             StoreAccount("alice", "alice123");
             HostForm host = Start("powerpoint");
@@ -128,7 +128,7 @@ namespace DorbeRel.Tests
         }
 
         [Fact]
-        public void J7_TheHostsSaveUploadsTheDocumentAgain()
+        public void TheHostsSaveUploadsTheDocumentAgain()
         {
             StoreAccount("bob", "bob123");
             HostForm host = Start("powerpoint");
