@@ -68,7 +68,7 @@ namespace DorbeRel
         string selectedFolderID = "";
         string selectedFileID = "";
         string savedFileID = "";
-        string selectedFolderPath = "";
+        string selectedDocumentPath = "";
         bool wordSaving = false;
         ApiInfo apiInfo = null;
         private string autoDomain = "";
@@ -356,10 +356,10 @@ namespace DorbeRel
                 }
             }
             if (selectedFileID != "") {
-                if (selectedFolderPath != fpath) {
+                if (selectedDocumentPath != fpath) {
                     selectedFileID = "";
                     selectedFolderID = "";
-                    selectedFolderPath = "";
+                    selectedDocumentPath = "";
                 }
             }
             if (selectedFileID == "") {
@@ -572,11 +572,11 @@ namespace DorbeRel
             }
             if (selectedFileID != "")
             {
-                if (selectedFolderPath != fpath)
+                if (selectedDocumentPath != fpath)
                 {
                     selectedFileID = "";
                     selectedFolderID = "";
-                    selectedFolderPath = "";
+                    selectedDocumentPath = "";
                 }
             }
             if (selectedFileID == "")
@@ -901,7 +901,7 @@ namespace DorbeRel
 
             webUpload = null;
             selectedFolderID = openForm.selectedParentID;
-            selectedFolderPath = dataPathOpen + openForm.selectedFileName;
+            selectedDocumentPath = dataPathOpen + openForm.selectedFileName;
             selectedFileID = openForm.selectedFileID;
             if (ExcelApp != null)
             {
@@ -975,10 +975,10 @@ namespace DorbeRel
                 }
                 else if (!ExcelApp.ActiveWorkbook.Saved) ExcelApp.ActiveWorkbook.Save();
 
-                if (selectedFolderPath != "")
+                if (selectedDocumentPath != "")
                 {
-                    if (fileFullPath != selectedFolderPath) {
-                        selectedFolderPath = "";
+                    if (fileFullPath != selectedDocumentPath) {
+                        selectedDocumentPath = "";
                         selectedFolderID = "";
                     }
                 }
@@ -990,7 +990,7 @@ namespace DorbeRel
                     openForm.isSaveMode = true;
                     openForm.ShowDialog();
                     selectedFolderID = openForm.selectedFolderID;
-                    selectedFolderPath = ExcelApp.ActiveWorkbook.FullName;
+                    selectedDocumentPath = ExcelApp.ActiveWorkbook.FullName;
                 }
                 bool UploadSuccess;
 
@@ -1037,10 +1037,10 @@ namespace DorbeRel
                     finally { wordSaving = false; }
                 }
 
-                if (selectedFolderPath != "")
+                if (selectedDocumentPath != "")
                 {
-                    if (fileFullPath != selectedFolderPath) {
-                        selectedFolderPath = "";
+                    if (fileFullPath != selectedDocumentPath) {
+                        selectedDocumentPath = "";
                         selectedFolderID = "";
                     }
                 }
@@ -1052,7 +1052,7 @@ namespace DorbeRel
                     openForm.isSaveMode = true;
                     openForm.ShowDialog();
                     selectedFolderID = openForm.selectedFolderID;
-                    selectedFolderPath = WordApp.ActiveDocument.FullName;
+                    selectedDocumentPath = WordApp.ActiveDocument.FullName;
                 }
                 bool UploadSuccess;
 
@@ -1094,10 +1094,10 @@ namespace DorbeRel
                 }
                 else if (PowerPointApp.ActivePresentation.Saved == MsoTriState.msoFalse) if (!inSavingProcess) PowerPointApp.ActivePresentation.Save();
 
-                if (selectedFolderPath != "")
+                if (selectedDocumentPath != "")
                 {
-                    if (fileFullPath != selectedFolderPath) {
-                        selectedFolderPath = "";
+                    if (fileFullPath != selectedDocumentPath) {
+                        selectedDocumentPath = "";
                         selectedFolderID = "";
                     }
                 }
@@ -1109,7 +1109,7 @@ namespace DorbeRel
                     openForm.isSaveMode = true;
                     openForm.ShowDialog();
                     selectedFolderID = openForm.selectedFolderID;
-                    selectedFolderPath = PowerPointApp.ActivePresentation.FullName;
+                    selectedDocumentPath = PowerPointApp.ActivePresentation.FullName;
                 }
                 bool UploadSuccess;
 
